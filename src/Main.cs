@@ -424,17 +424,18 @@ public class DiePlay:MonoBehaviour
 {
     public string name;
     public AudioClip audioClip;
+    AudioSource audioSource;
     void Start()
     {
         if (GetComponent<Unit>().unitBlueprint.Entity.Name == name)
         {
-            GetComponent<Unit>().gameObject.AddComponent<AudioSource>().clip = audioClip;
+            (audioSource = GetComponent<Unit>().gameObject.AddComponent<AudioSource>()).clip = audioClip;
             GetComponent<Unit>().data.healthHandler.AddDieAction(()=>Play());
         }
     }
     void Play()
     {
-        GetComponent<Unit>().gameObject.GetComponent<AudioSource>().Play();
+        audioSource.Play();
     }
 }
 public class 李云龙:Move
