@@ -361,21 +361,18 @@ public class 鸡汤:MonoBehaviour
                 {
                     GameObject gameObject1 = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_Pharaoh"], units[k].transform.root);
                     gameObject1.transform.position = units[k].transform.position;
-                    gameObject1.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position);
+                    gameObject1.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
                     effect = gameObject1.GetComponent<UnitEffectBase>();
                     // The spawned effect takes the team of this object's root, so the effect
                     // counts as coming from this side.
                     TeamHolder.AddTeamHolder(gameObject1, gameObject.transform.root.gameObject);
                     effect.DoEffect();
-                    // This return leaves Update before nowC is reset. The next frame the timer is
-                    // still past 3 seconds, so the scan runs again.
-                    return;
                 }
                 else
                 {
-                    // An existing effect is turned to face the target's rig position and pinged,
-                    // which refreshes it.
-                    effect.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position);
+                    // An existing effect is turned to face from this object to the target's rig
+                    // and pinged, which refreshes it.
+                    effect.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
                     effect.Ping();
                 }
                 UnitEffectBase effect2 = UnitEffectBase.AddEffectToTarget(units[k].transform.gameObject, ((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"]).GetComponent<UnitEffectBase>());
@@ -383,15 +380,14 @@ public class 鸡汤:MonoBehaviour
                 {
                     GameObject gameObject2 = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"], units[k].transform.root);
                     gameObject2.transform.position = units[k].transform.position;
-                    gameObject2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position);
+                    gameObject2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
                     effect2 = gameObject2.GetComponent<UnitEffectBase>();
                     TeamHolder.AddTeamHolder(gameObject2, gameObject.transform.root.gameObject);
                     effect2.DoEffect();
-                    return;
                 }
                 else
                 {
-                    effect2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position);
+                    effect2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
                     effect2.Ping();
                 }
             }

@@ -180,6 +180,8 @@ namespace UnityEngine
             this.z = z;
         }
 
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+
         public static float Distance(Vector3 a, Vector3 b) =>
             (float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
 
