@@ -234,11 +234,11 @@ namespace 梗多人物
                     {
                         m_colors=new int[5]
                         {
-                            (int)44,
-                            (int)44,
-                            (int) -1,
-                            (int)49,
-                            (int)44
+                            44,
+                            44,
+                            -1,
+                            49,
+                            44
                         },
                         m_isTeamColor=new bool[5]
                     },
@@ -351,7 +351,7 @@ public class 鸡汤:MonoBehaviour
         {
             // FindObjectsOfType scans every Unit in the scene on each tick that fires, not only
             // nearby ones.
-            Unit[] units = FindObjectsOfType<Unit>().Cast<Unit>().Where(unit3 => Vector3.Distance(unit3.data.hip.transform.position, transform.position) <= 15 && unit3.Team != unit.Team).ToArray();
+            Unit[] units = FindObjectsOfType<Unit>().Where(unit3 => Vector3.Distance(unit3.data.hip.transform.position, transform.position) <= 15 && unit3.Team != unit.Team).ToArray();
             for (int k = 0; k < units.Length; k++)
             {
                 // AddEffectToTarget gives back the target's existing effect when there is one. The
