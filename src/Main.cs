@@ -351,44 +351,44 @@ public class 鸡汤:MonoBehaviour
         {
             // FindObjectsOfType scans every Unit in the scene on each tick that fires, not only
             // nearby ones.
-            Unit[] units = FindObjectsOfType<Unit>().Where(unit3 => Vector3.Distance(unit3.data.hip.transform.position, transform.position) <= 15 && unit3.Team != unit.Team).ToArray();
+            Unit[] units = FindObjectsOfType<Unit>().Where(target => Vector3.Distance(target.data.hip.transform.position, transform.position) <= 15 && target.Team != unit.Team).ToArray();
             for (int k = 0; k < units.Length; k++)
             {
                 // AddEffectToTarget gives back the target's existing effect when there is one. The
                 // code treats null as "not present yet", then spawns and starts a new instance.
-                UnitEffectBase effect = UnitEffectBase.AddEffectToTarget(units[k].transform.gameObject, ((GameObject)SLMALoader.SDic["effects"]["E_Pharaoh"]).GetComponent<UnitEffectBase>());
-                if (effect==null)
+                UnitEffectBase pharaohEffect = UnitEffectBase.AddEffectToTarget(units[k].transform.gameObject, ((GameObject)SLMALoader.SDic["effects"]["E_Pharaoh"]).GetComponent<UnitEffectBase>());
+                if (pharaohEffect==null)
                 {
-                    GameObject gameObject1 = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_Pharaoh"], units[k].transform.root);
-                    gameObject1.transform.position = units[k].transform.position;
-                    gameObject1.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
-                    effect = gameObject1.GetComponent<UnitEffectBase>();
+                    GameObject pharaohObject = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_Pharaoh"], units[k].transform.root);
+                    pharaohObject.transform.position = units[k].transform.position;
+                    pharaohObject.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
+                    pharaohEffect = pharaohObject.GetComponent<UnitEffectBase>();
                     // The spawned effect takes the team of this object's root, so the effect
                     // counts as coming from this side.
-                    TeamHolder.AddTeamHolder(gameObject1, gameObject.transform.root.gameObject);
-                    effect.DoEffect();
+                    TeamHolder.AddTeamHolder(pharaohObject, gameObject.transform.root.gameObject);
+                    pharaohEffect.DoEffect();
                 }
                 else
                 {
                     // An existing effect is turned to face from this object to the target's rig
                     // and pinged, which refreshes it.
-                    effect.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
-                    effect.Ping();
+                    pharaohEffect.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
+                    pharaohEffect.Ping();
                 }
-                UnitEffectBase effect2 = UnitEffectBase.AddEffectToTarget(units[k].transform.gameObject, ((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"]).GetComponent<UnitEffectBase>());
-                if (effect2 == null)
+                UnitEffectBase potionEffect = UnitEffectBase.AddEffectToTarget(units[k].transform.gameObject, ((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"]).GetComponent<UnitEffectBase>());
+                if (potionEffect == null)
                 {
-                    GameObject gameObject2 = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"], units[k].transform.root);
-                    gameObject2.transform.position = units[k].transform.position;
-                    gameObject2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
-                    effect2 = gameObject2.GetComponent<UnitEffectBase>();
-                    TeamHolder.AddTeamHolder(gameObject2, gameObject.transform.root.gameObject);
-                    effect2.DoEffect();
+                    GameObject potionObject = Instantiate((GameObject)SLMALoader.SDic["effects"]["E_PotionEffect"], units[k].transform.root);
+                    potionObject.transform.position = units[k].transform.position;
+                    potionObject.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
+                    potionEffect = potionObject.GetComponent<UnitEffectBase>();
+                    TeamHolder.AddTeamHolder(potionObject, gameObject.transform.root.gameObject);
+                    potionEffect.DoEffect();
                 }
                 else
                 {
-                    effect2.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
-                    effect2.Ping();
+                    potionEffect.transform.rotation = Quaternion.LookRotation(units[k].data.mainRig.position - transform.position);
+                    potionEffect.Ping();
                 }
             }
             nowC = 0;
