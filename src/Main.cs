@@ -181,17 +181,17 @@ namespace 梗多人物
                 };
                 // The pooled copy of Halfling_Jump is registered under this unit's name and
                 // becomes the carrier of the 李云龙 move.
-                GameObject mad = SLMA.UPool.MyPool.AddObject("李云龙", (GameObject)SLMALoader.SDic["moves"]["Halfling_Jump"]);
-                mad.AddComponent<李云龙>();
+                GameObject move = SLMA.UPool.MyPool.AddObject("李云龙", (GameObject)SLMALoader.SDic["moves"]["Halfling_Jump"]);
+                move.AddComponent<李云龙>();
                 // Only the conditions of the first event on the first ConditionalEvent in the
                 // children are changed. Both counter and value are set to 12 on each of them.
-                EventCondition[] ecs = mad.GetComponentInChildren<ConditionalEvent>().events[0].conditions;
+                EventCondition[] ecs = move.GetComponentInChildren<ConditionalEvent>().events[0].conditions;
                 for (int k = 0; k < ecs.Length; k++)
                 {
                     ecs[k].counter = 12;
                     ecs[k].value = 12;
                 }
-                unit.objectsToSpawnAsChildren = new GameObject[1] { mad };
+                unit.objectsToSpawnAsChildren = new GameObject[1] { move };
                 unit.RightWeapon = (GameObject)SLMALoader.SDic["weapons"]["Piratesabre"];
                 unit.LeftWeapon = (GameObject)SLMALoader.SDic["weapons"]["Luger"];
             }
@@ -455,18 +455,18 @@ public class 李云龙:Move
         Debug.Log("go");
         // The rider blueprint is cloned before its weapons are cleared, so the bundle asset that
         // other spawns use stays armed.
-        UnitBlueprint bp2= UnityEngine.Object.Instantiate(梗多人物.UManager.梗多人物包.LoadAsset<UnitBlueprint>("催逝员"));
-        bp2.RightWeapon = null;
-        bp2.LeftWeapon = null;
+        UnitBlueprint rider= UnityEngine.Object.Instantiate(梗多人物.UManager.梗多人物包.LoadAsset<UnitBlueprint>("催逝员"));
+        rider.RightWeapon = null;
+        rider.LeftWeapon = null;
         Debug.Log("go");
         // The mount is a clone of entry 53 in the game's unit list. Riders is set by reflection on
         // the clone only, so the original unit is unchanged.
-        UnitBlueprint bp= UnityEngine.Object.Instantiate(SLMATool.super组<UnitBlueprint>("Units")[53]);
-        bp.SetField("Riders", new UnitBlueprint[] {bp2 });
+        UnitBlueprint mount= UnityEngine.Object.Instantiate(SLMATool.super组<UnitBlueprint>("Units")[53]);
+        mount.SetField("Riders", new UnitBlueprint[] {rider });
         Debug.Log("go");
         // The mount spawns at the caster's rig position and rotation, on the caster's team, one
         // unit.
-        bp.Spawn(unit.data.mainRig.position,unit.data.mainRig.rotation,unit.data.team,1);
+        mount.Spawn(unit.data.mainRig.position,unit.data.mainRig.rotation,unit.data.team,1);
     }
     public override void DoMove(Rigidbody enemyWeapon, Rigidbody enemyTorso, DataHandler targetData)
     {
